@@ -1,0 +1,722 @@
+using System;
+using System.Configuration.Assemblies;
+using System.Data;
+using System.Data.Sql;
+using System.Diagnostics.CodeAnalysis;
+using System.Dynamic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Permissions;
+using System.Web;
+using System.Web.Caching;
+using System.Web.Compilation;
+using System.Web.Configuration;
+using System.Web.Hosting;
+using System.Web.Mail;
+using System.Web.SessionState;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Xml.Serialization;
+using System.Xml.Schema;
+using System.Xml.Xsl;
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+using Cylaza.Mediware.CAS.Domain;
+public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionState
+{
+	private GenFunction _genFn;
+	private DateTime FromDate;
+	private DateTime ToDate;
+	public int _SinglePagePrint;
+	protected virtual HtmlInputHidden hdnNSCode
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txtFdate
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txtTdate
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txtadvbillno
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txtAptno
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txtadvptname
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txtadvsampleno
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txtSeriveNo
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlSelect cmbClinic
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputCheckBox chkNABL
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputCheckBox chkShowInterpretation
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputHidden hidType
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputHidden hidPriority
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputHidden hidPrint
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputHidden hidverification
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txtpatType
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputHidden hidPattype
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txthospital
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputHidden hidhospital
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txtadvipno
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txtMobileNo
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual Repeater RptDetails
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual PlaceHolder plhtests
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputCheckBox chkLandscape
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected void btnfilter_ServerClick(object sender, EventArgs e)
+	{
+		_genFn.ConvertToDate(Conversions.ToString(txtFdate.Value), ref FromDate, "dd/MM/yyyy");
+		_genFn.ConvertToDate(Conversions.ToString(txtTdate.Value), ref ToDate, "dd/MM/yyyy");
+		if (Operators.CompareString(Conversions.ToString(txtpatType.Value), "", false) == 0)
+		{
+			hidPattype.Value = "";
+		}
+		if (Operators.CompareString(Conversions.ToString(txthospital.Value), "", false) == 0)
+		{
+			hidhospital.Value = "";
+		}
+		string sWhereCrit = GetFilterData();
+		LoadData(FromDate, ToDate, Conversions.ToString(hidType.Value), Conversions.ToString(hidPriority.Value), Conversions.ToString(hidPrint.Value), Conversions.ToString(hidverification.Value), Conversions.ToString(hidPattype.Value), Conversions.ToString(hidhospital.Value), Conversions.ToString(hdnNSCode.Value.Trim().TrimEnd(',')), sWhereCrit, "");
+		LoadTest("");
+	}
+	protected void btnpreview_ServerClick(object sender, EventArgs e)
+	{
+		try
+		{
+			Table tab = new Table();
+			tab = (Table)plhtests.FindControl("tblItem");
+			DataRow dr;
+			DataTable dtPrint = new DataTable();
+			dtPrint.Columns.Add("BmcSlno");
+			dtPrint.Columns.Add("BmcCnt");
+			dtPrint.Columns.Add("BmNo");
+			dtPrint.Columns.Add("PdCode");
+			dtPrint.Columns.Add("PdSubCode");
+			dtPrint.Columns.Add("REPTYPE");
+			dtPrint.Columns.Add("PGCODE");
+			dtPrint.Columns.Add("InterPrint");
+			dtPrint.Columns.Add("SMC_SLNO");
+			DataTable dt = (DataTable)base.ViewState["HeaderTable"];
+			if (Information.IsNothing(RuntimeHelpers.GetObjectValue(dt)))
+			{
+				_genFn.RunScript(this, "ShowError('Warning','No selection found');", false);
+				return;
+			}
+			double dblTotalCount = Conversion.Val(RuntimeHelpers.GetObjectValue(base.ViewState["TotalCount"]));
+			String str;
+			String str3;
+
+			int num = dt.Rows.Count - 1;
+			int i;
+			for (i = 0; i <= num; i = checked(i + 1))
+			{
+				int num2 = (int)Math.Round(dblTotalCount);
+				int j = 1;
+				while (j <= num2)
+				{
+					HtmlInputCheckBox chkTests = new HtmlInputCheckBox();
+					HtmlInputCheckBox chkInterpretation = new HtmlInputCheckBox();
+					chkTests = (HtmlInputCheckBox)tab.FindControl("chkTest_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
+					chkInterpretation = (HtmlInputCheckBox)tab.FindControl("chkShowInpterpretationInprint_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
+					HtmlInputHidden hidresstat = new HtmlInputHidden();
+					hidresstat = (HtmlInputHidden)tab.FindControl("hidresstat_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
+					if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkTests)) & !Information.IsNothing(hidresstat) && chkTests.Checked && Operators.CompareString(hidresstat.Value, "N", false) != 0)
+					{
+						dr = dtPrint.NewRow();
+						dr["BmcSlno"] = ((HtmlInputHidden)tab.FindControl("hidbmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["BmcCnt"] = ((HtmlInputHidden)tab.FindControl("hidbmccnt_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["BmNo"] = ((HtmlInputHidden)tab.FindControl("hidbmno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["PdCode"] = ((HtmlInputHidden)tab.FindControl("hidpdcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["PdSubCode"] = ((HtmlInputHidden)tab.FindControl("hidpdsubcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["REPTYPE"] = ((HtmlInputHidden)tab.FindControl("hidreptype_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["PGCODE"] = ((HtmlInputHidden)tab.FindControl("hidpgcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["SMC_SLNO"] = ((HtmlInputHidden)tab.FindControl("hidSmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["InterPrint"] = "Y";
+						if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkInterpretation)) && !chkInterpretation.Checked)
+						{
+							dr["InterPrint"] = "N";
+						}
+						dtPrint.Rows.Add(dr);
+					}
+					checked
+					{
+						j++;
+					}
+				}
+			}
+			string strPageName = "";
+			string file = "";
+			if (chkLandscape.Checked)
+			{
+				file = "L";
+			}
+			else
+			{
+				file = "P";
+			}
+			if (_SinglePagePrint == 1)
+			{
+				strPageName = "ResultPrintPreviewSingle.aspx?Page=ResultPreview";
+			}
+			else
+			{
+				strPageName = "ResultPrintPreview.aspx?Page=ResultPreview";
+			}
+			if (Operators.CompareString(hidPrint.Value, "Printed", false) == 0)
+			{
+				str = strPageName;
+				strPageName = str + "&PrintStat=D&Mode=" + file;
+			}
+			else
+			{
+				str = strPageName;
+				strPageName = str + "&PrintStat=N&Mode=" + file;
+			}
+			if (chkShowInterpretation.Checked)
+			{
+				str3 = strPageName;
+				strPageName = str3 + "&interprtn=Y";
+			}
+			else
+			{
+				str3 = strPageName;
+				strPageName = str3 + "&interprtn=N";
+			}
+			if (chkNABL.Checked)
+			{
+				str3 = strPageName;
+				strPageName = str3 + "&NABL=1";
+			}
+			else
+			{
+				str3 = strPageName;
+				strPageName = str3 + "&NABL=0";
+			}
+			str3 = strPageName;
+			strPageName = str3 + "&FromPrint=Y#toolbar=0";
+			Session["PrintData"] = dtPrint;
+			if (dtPrint.Rows.Count > 0)
+			{
+				_genFn.RunScript(this, "PrintPreview('" + strPageName + "');", true);
+			}
+		}
+		catch (Exception ex)
+		{
+			ProjectData.SetProjectError(ex);
+			_genFn.AddToLogFile(string.Concat(new string[]
+			{
+				"Method : ",
+				MethodBase.GetCurrentMethod().Name,
+				" , Exception: ",
+				ex.Message,
+				" Exception Path : ",
+				HttpContext.Current.Request.RawUrl
+			}), ex, "", "");
+			ProjectData.ClearProjectError();
+		}
+	}
+	protected void btnprintIndex_ServerClick(object sender, EventArgs e)
+	{
+		DataRow dr;
+		DataTable dtPrint = new DataTable();
+		dtPrint.Columns.Add("FromDate");
+		dtPrint.Columns.Add("ToDate");
+		dtPrint.Columns.Add("BmNo");
+		dtPrint.Columns.Add("BillDate");
+		dtPrint.Columns.Add("Ptno");
+		dtPrint.Columns.Add("Name");
+		String strPageName;
+		int num = checked(RptDetails.Items.Count - 1);
+		for (int i = 0; i <= num; i = checked(i + 1))
+		{
+			Repeater repeater = RptDetails;
+			if (((HtmlInputCheckBox)repeater.Items[i].FindControl("chkItems")).Checked)
+			{
+				dr = dtPrint.NewRow();
+				dr["FromDate"] = txtFdate.Value;
+				dr["ToDate"] = txtTdate.Value;
+				dr["BmNo"] = ((HtmlInputHidden)repeater.Items[i].FindControl("hidBillNo")).Value;
+				dr["BillDate"] = ((HtmlInputHidden)repeater.Items[i].FindControl("hidBillDate")).Value;
+				dr["Ptno"] = ((HtmlInputHidden)repeater.Items[i].FindControl("hidPatientNo")).Value;
+				dr["Name"] = ((HtmlInputHidden)repeater.Items[i].FindControl("hidptname")).Value;
+				dtPrint.Rows.Add(dr);
+			}
+		}
+		strPageName = "ResultPrintPreview.aspx?Page=ResultIndex";
+		if (chkNABL.Checked)
+		{
+			string str = strPageName;
+			strPageName = str + "&NABL=1";
+		}
+		else
+		{
+			string str = strPageName;
+			strPageName = str + "&NABL=0";
+		}
+		Session["IndexData"] = dtPrint;
+		if (dtPrint.Rows.Count > 0)
+		{
+			_genFn.RunScript(this, "PrintPreview('" + strPageName + "');", true);
+		}
+	}
+	protected void btnprint_ServerClick(object sender, EventArgs e)
+	{
+		try
+		{
+			Table tab = new Table();
+			tab = (Table)plhtests.FindControl("tblItem");
+			DataRow dr;
+			DataTable dtPrint = new DataTable();
+			dtPrint.Columns.Add("BmcSlno");
+			dtPrint.Columns.Add("BmcCnt");
+			dtPrint.Columns.Add("BmNo");
+			dtPrint.Columns.Add("PdCode");
+			dtPrint.Columns.Add("PdSubCode");
+			dtPrint.Columns.Add("REPTYPE");
+			dtPrint.Columns.Add("PGCODE");
+			dtPrint.Columns.Add("InterPrint");
+			dtPrint.Columns.Add("SMC_SLNO");
+			DataTable dt = (DataTable)base.ViewState["HeaderTable"];
+			if (Information.IsNothing(RuntimeHelpers.GetObjectValue(dt)))
+			{
+				_genFn.RunScript(this, "ShowError('Warning','No selection found');", false);
+				return;
+			}
+			double dblTotalCount = Conversion.Val(RuntimeHelpers.GetObjectValue(base.ViewState["TotalCount"]));
+			int num = dt.Rows.Count - 1;
+			int i = 0;
+			while (i <= num)
+			{
+				int num2 = (int)Math.Round(dblTotalCount);
+				int j = 1;
+				while (j <= num2)
+				{
+					HtmlInputCheckBox chkTests = new HtmlInputCheckBox();
+					HtmlInputCheckBox chkInterpretation = new HtmlInputCheckBox();
+					chkTests = (HtmlInputCheckBox)tab.FindControl("chkTest_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
+					chkInterpretation = (HtmlInputCheckBox)tab.FindControl("chkShowInpterpretationInprint_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
+					HtmlInputHidden hidresstat = new HtmlInputHidden();
+					hidresstat = (HtmlInputHidden)tab.FindControl("hidresstat_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
+					if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkTests)) & !Information.IsNothing(hidresstat) && chkTests.Checked & !(Operators.CompareString(hidresstat.Value, "N", false) == 0))
+					{
+						dr = dtPrint.NewRow();
+						dr["BmcSlno"] = ((HtmlInputHidden)tab.FindControl("hidbmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["BmcCnt"] = ((HtmlInputHidden)tab.FindControl("hidbmccnt_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["BmNo"] = ((HtmlInputHidden)tab.FindControl("hidbmno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["PdCode"] = ((HtmlInputHidden)tab.FindControl("hidpdcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["PdSubCode"] = ((HtmlInputHidden)tab.FindControl("hidpdsubcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["REPTYPE"] = ((HtmlInputHidden)tab.FindControl("hidreptype_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["PGCODE"] = ((HtmlInputHidden)tab.FindControl("hidpgcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["SMC_SLNO"] = ((HtmlInputHidden)tab.FindControl("hidSmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["InterPrint"] = "Y";
+						if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkInterpretation)) && !chkInterpretation.Checked)
+						{
+							dr["InterPrint"] = "N";
+						}
+						dtPrint.Rows.Add(dr);
+					}
+					checked
+					{
+						j++;
+					}
+				}
+				checked
+				{
+					i++;
+				}
+			}
+			string strPageName = "";
+			if (_SinglePagePrint == 1)
+			{
+				strPageName = "ResultPrintPreviewSingle.aspx?Page=ResultPrint&PrintStat=Y";
+			}
+			else
+			{
+				strPageName = "ResultPrintPreview.aspx?Page=ResultPrint&PrintStat=Y&FromPrint=Y";
+			}
+			if (chkShowInterpretation.Checked)
+			{
+				string str = strPageName;
+				strPageName = str + "&interprtn=Y";
+			}
+			else
+			{
+				string str = strPageName;
+				strPageName = str + "&interprtn=N";
+			}
+			if (chkNABL.Checked)
+			{
+				string str = strPageName;
+				strPageName = str + "&NABL=1";
+			}
+			else
+			{
+				string str = strPageName;
+				strPageName = str + "&NABL=0";
+			}
+			Session["PrintData"] = dtPrint;
+			if (dtPrint.Rows.Count > 0)
+			{
+				DataView dv = new DataView(dtPrint);
+				DataTable dtDistinct = dv.ToTable(true, new string[]
+				{
+					"BmcSlno",
+					"BmcCnt",
+					"PdCode",
+					"PdSubCode"
+				});
+				object objInsertPrint = RuntimeHelpers.GetObjectValue(new LabResultBLL().UpdatePrintStatus(dtDistinct, "Y"));
+				bool flag = objInsertPrint is bool && Conversions.ToBoolean(objInsertPrint);
+				if (flag)
+				{
+					_genFn.ConvertToDate(Conversions.ToString(txtFdate.Value), ref FromDate, "dd/MM/yyyy");
+					_genFn.ConvertToDate(Conversions.ToString(txtTdate.Value), ref ToDate, "dd/MM/yyyy");
+					_genFn.RunScript(this, string.Concat(new string[]
+					{
+						"PrintPreview('",
+						strPageName,
+						"','",
+						"Y",
+						"');"
+					}), true);
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			ProjectData.SetProjectError(ex);
+			_genFn.AddToLogFile(string.Concat(new string[]
+			{
+				"Method : ",
+				MethodBase.GetCurrentMethod().Name,
+				" , Exception: ",
+				ex.Message,
+				" Exception Path : ",
+				HttpContext.Current.Request.RawUrl
+			}), ex, "", "");
+			ProjectData.ClearProjectError();
+		}
+	}
+	protected void btnAdvearch_ServerClick(object sender, EventArgs e)
+	{
+		string sWhereCrit = "";
+		sWhereCrit = GetFilterData();
+		_genFn.ConvertToDate(Conversions.ToString(txtFdate.Value), ref FromDate, "dd/MM/yyyy");
+		_genFn.ConvertToDate(Conversions.ToString(txtTdate.Value), ref ToDate, "dd/MM/yyyy");
+		LoadData(FromDate, ToDate, Conversions.ToString(hidType.Value), Conversions.ToString(hidPriority.Value), Conversions.ToString(hidPrint.Value), Conversions.ToString(hidverification.Value), Conversions.ToString(hidPattype.Value), Conversions.ToString(hidhospital.Value), Conversions.ToString(hdnNSCode.Value.Trim().TrimEnd(',')), sWhereCrit, "");
+	}
+	private string GetFilterData()
+	{
+		string sWhereCrit = "";
+		if (txtAptno.Value.Trim().Length > 0)
+		{
+			txtAptno.Value = new PatientBLL().PatientNumberConvert(Conversions.ToString(txtAptno.Value.Trim()));
+		}
+		string strPatientNumber = Conversions.ToString(txtAptno.Value.Trim());
+		string strPatientName = Conversions.ToString(txtadvptname.Value);
+		string strSampleNumber = Conversions.ToString(txtadvsampleno.Value);
+		if (txtadvbillno.Value.Trim().Length > 0)
+		{
+			txtadvbillno.Value = txtadvbillno.Value.ToString().PadLeft(6, '0');
+		}
+		string strBillNo = Conversions.ToString(txtadvbillno.Value);
+		string strIpNo = Conversions.ToString(txtadvipno.Value);
+		string strMobileNo = Conversions.ToString(txtMobileNo.Value);
+		string strClinic = Conversions.ToString(cmbClinic.Value);
+		string strSerNo = Conversions.ToString(txtSeriveNo.Value);
+		if (strPatientNumber.Trim().Length > 0)
+		{
+			string svalue = sWhereCrit;
+			sWhereCrit = svalue + "AND PT_NO = '" + strPatientNumber.ToUpper().Replace("'", "''") + "' ";
+		}
+		if (strPatientName.Trim().Length > 0)
+		{
+			string svalue = sWhereCrit;
+			sWhereCrit = svalue + " AND PTC_NAME LIKE '%" + strPatientName.ToUpper().Replace("'", "''") + "%' ";
+		}
+		if (strSampleNumber.Trim().Length > 0)
+		{
+			string svalue = sWhereCrit;
+			sWhereCrit = svalue + " AND SMC_SLNO ='" + strSampleNumber.Replace("'", "''") + "' ";
+		}
+		if (strBillNo.Trim().Length > 0)
+		{
+			string svalue = sWhereCrit;
+			sWhereCrit = svalue + " AND BM_NO = '" + strBillNo.Replace("'", "''") + "' ";
+		}
+		if (strIpNo.Trim().Length > 0)
+		{
+			string svalue = sWhereCrit;
+			sWhereCrit = svalue + " AND IP_NO = '" + strIpNo.Replace("'", "''") + "' ";
+		}
+		if (strMobileNo.Trim().Length > 0)
+		{
+			string svalue = sWhereCrit;
+			sWhereCrit = svalue + " AND MOBILE  LIKE '%" + strMobileNo.Trim().Replace("'", "''") + "%' ";
+		}
+		if (strSerNo.Trim().Length > 0)
+		{
+			string svalue = sWhereCrit;
+			sWhereCrit = svalue + " AND PTC_SERVNO  LIKE '%" + strSerNo.Trim().ToUpper().Replace("'", "''") + "%' ";
+		}
+		return sWhereCrit.ToString();
+	}
+	protected void btnprinted_ServerClick(object sender, EventArgs e)
+	{
+		Resultprinting('D');
+	}
+	public void Resultprinting(char PrintStat = 'D')
+	{
+		try
+		{
+			Table tab = new Table();
+			tab = (Table)plhtests.FindControl("tblItem");
+			DataRow dr;
+			DataTable dtPrint = new DataTable();
+			dtPrint.Columns.Add("BmcSlno");
+			dtPrint.Columns.Add("BmcCnt");
+			dtPrint.Columns.Add("BmNo");
+			dtPrint.Columns.Add("PdCode");
+			dtPrint.Columns.Add("PdSubCode");
+			dtPrint.Columns.Add("REPTYPE");
+			dtPrint.Columns.Add("PGCODE");
+			dtPrint.Columns.Add("InterPrint");
+			dtPrint.Columns.Add("SMC_SLNO");
+			DataTable dt = (DataTable)base.ViewState["HeaderTable"];
+			double dblTotalCount = Conversion.Val(RuntimeHelpers.GetObjectValue(base.ViewState["TotalCount"]));
+			int num = dt.Rows.Count - 1;
+			for (int i = 0; i <= num; i = checked(i + 1))
+			{
+				int num2 = (int)Math.Round(dblTotalCount);
+				int j = 1;
+				while (j <= num2)
+				{
+					HtmlInputCheckBox chkTests = new HtmlInputCheckBox();
+					HtmlInputCheckBox chkInterpretation = new HtmlInputCheckBox();
+					chkTests = (HtmlInputCheckBox)tab.FindControl("chkTest_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
+					chkInterpretation = (HtmlInputCheckBox)tab.FindControl("chkShowInpterpretationInprint_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
+					HtmlInputHidden hidresstat = new HtmlInputHidden();
+					hidresstat = (HtmlInputHidden)tab.FindControl("hidresstat_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
+					if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkTests)) & !Information.IsNothing(hidresstat) && chkTests.Checked & !(Operators.CompareString(hidresstat.Value, "N", false) == 0))
+					{
+						dr = dtPrint.NewRow();
+						dr["BmcSlno"] = ((HtmlInputHidden)tab.FindControl("hidbmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["BmcCnt"] = ((HtmlInputHidden)tab.FindControl("hidbmccnt_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["BmNo"] = ((HtmlInputHidden)tab.FindControl("hidbmno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["PdCode"] = ((HtmlInputHidden)tab.FindControl("hidpdcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["PdSubCode"] = ((HtmlInputHidden)tab.FindControl("hidpdsubcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["REPTYPE"] = ((HtmlInputHidden)tab.FindControl("hidreptype_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["PGCODE"] = ((HtmlInputHidden)tab.FindControl("hidpgcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["SMC_SLNO"] = ((HtmlInputHidden)tab.FindControl("hidSmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
+						dr["InterPrint"] = "Y";
+						if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkInterpretation)) && !chkInterpretation.Checked)
+						{
+							dr["InterPrint"] = "N";
+						}
+						dtPrint.Rows.Add(dr);
+					}
+					checked
+					{
+						j++;
+					}
+				}
+			}
+			string strPageName = "";
+			if (_SinglePagePrint == 1)
+			{
+				strPageName = "ResultPrintPreviewSingle.aspx?Page=ResultPrint&PrintStat=" + Conversions.ToString(PrintStat) + "";
+			}
+			else
+			{
+				strPageName = "ResultPrintPreview.aspx?Page=ResultPrint&PrintStat=" + Conversions.ToString(PrintStat) + "&FromPrint=Y";
+			}
+			if (chkShowInterpretation.Checked)
+			{
+				string str = strPageName;
+				strPageName = str + "&interprtn=Y";
+			}
+			else
+			{
+				string str = strPageName;
+				strPageName = str + "&interprtn=N";
+			}
+			if (chkNABL.Checked)
+			{
+				string str = strPageName;
+				strPageName = str + "&NABL=1";
+			}
+			else
+			{
+				string str = strPageName;
+				strPageName = str + "&NABL=0";
+			}
+			Session["PrintData"] = dtPrint;
+			if (dtPrint.Rows.Count > 0)
+			{
+				DataView dv = new DataView(dtPrint);
+				DataTable dtDistinct = dv.ToTable(true, new string[]
+				{
+					"BmcSlno",
+					"BmcCnt",
+					"PdCode",
+					"PdSubCode"
+				});
+				object objInsertPrint = RuntimeHelpers.GetObjectValue(new LabResultBLL().InsertDupPrintLog(dtDistinct, "Y"));
+				_genFn.RunScript(this, "PrintPreview('" + strPageName + "');", true);
+			}
+		}
+		catch (Exception ex)
+		{
+			ProjectData.SetProjectError(ex);
+			_genFn.AddToLogFile(string.Concat(new string[]
+			{
+				"Method : ",
+				MethodBase.GetCurrentMethod().Name,
+				" , Exception: ",
+				ex.Message,
+				" Exception Path : ",
+				HttpContext.Current.Request.RawUrl
+			}), ex, "", "");
+			ProjectData.ClearProjectError();
+		}
+	}
+}
