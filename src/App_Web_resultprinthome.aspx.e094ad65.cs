@@ -202,6 +202,177 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		set;
 	}
+	protected virtual HtmlGenericControl lblPtNo
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlGenericControl lblPtName
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlGenericControl lblBillNo
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlGenericControl lblDeliverdBy
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputText txtDeliveredTo
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputHidden hidnPtNo
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputHidden hidBmcSlnoCommon
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputHidden hidBmNo
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected virtual HtmlInputHidden hidCallPatientReq
+	{
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		get;
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		set;
+	}
+	protected void Page_Load(object sender, EventArgs e)
+	{
+		_genFn = new GenFunction();
+		_SinglePagePrint = Conversions.ToInteger(WebConfigurationManager.AppSettings["SinglePagePrint"]);
+		hidCallPatientReq.Value = WebConfigurationManager.AppSettings["CallPatientReq"];
+		if (!base.IsPostBack)
+		{
+			txtFdate.Value = DateTime.Today.ToString("dd/MM/yyyy");
+			txtTdate.Value = txtFdate.Value;
+		}
+		else if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(base.ViewState["HeaderTable"])))
+		{
+			LoadTest("");
+		}
+	}
+	private void LoadData(DateTime FromDate, DateTime ToDate, string sType, string sPriority, string sPrint, string sVerification, string sPatType, string sHospital, string sNSCode, string sWhereCrit, string sBmcSlno)
+	{
+		try
+		{
+			DataTable dt = new LabResultBLL().GetResultPrintBills(FromDate, ToDate, sType, sPriority, sPrint, sVerification, sPatType, sHospital, sNSCode, sWhereCrit, sBmcSlno);
+			base.ViewState["HeaderTable"] = dt;
+			RptDetails.DataSource = dt;
+			RptDetails.DataBind();
+			if (dt.Rows.Count <= 0)
+			{
+				_genFn.RunScript(this, "ShowError('Info','No results found');", true);
+			}
+		}
+		catch (Exception ex)
+		{
+			ProjectData.SetProjectError(ex);
+			_genFn.AddToLogFile("Method : " + MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
+			_genFn.RunScript(this, "ShowError('Error','Error on loading results');", true);
+			ProjectData.ClearProjectError();
+		}
+	}
+	private void LoadTest(string sBmcSlno)
+	{
+		try
+		{
+			plhtests.Controls.Clear();
+			DataTable dt = (DataTable)base.ViewState["HeaderTable"];
+			if (Information.IsNothing(RuntimeHelpers.GetObjectValue(dt)))
+			{
+				return;
+			}
+			if (sBmcSlno.Length > 0)
+			{
+				dt = new DataView(dt, "BMC_SLNO = '" + sBmcSlno.Replace("'", "''") + "'", "", DataViewRowState.CurrentRows).ToTable();
+				base.ViewState["HeaderTable"] = dt;
+			}
+			string[] arrBmcSlno = new string[dt.Rows.Count];
+			for (int i = 0; i <= dt.Rows.Count - 1; i++)
+			{
+				arrBmcSlno[i] = dt.Rows[i]["BMC_SLNO"].ToString();
+			}
+			DataTable dtTests = new LabResultBLL().GetResultPrintTests(arrBmcSlno);
+			string[,] arrHidden = new string[,]
+			{
+				{ "hidresstat_", "TSC_RESSTAT" }, { "hidbmcslno_", "BMC_SLNO" }, { "hidbmccnt_", "BMC_CNT" }, { "hidbmno_", "BM_NO" }, { "hidpdcode_", "PD_CODE" },
+				{ "hidpdsubcode_", "TSC_PDCODESUB" }, { "hidreptype_", "PDC_TESTREPTYPE" }, { "hidpgcode_", "PG_CODE" }, { "hidSmcslno_", "SMC_SLNO" }, { "hidptno_", "PT_NO" }
+			};
+			Table tab = new Table();
+			tab.ID = "tblItem";
+			int iTotalCount = 0;
+			for (int i = 0; i <= dt.Rows.Count - 1; i++)
+			{
+				TableRow trItem = new TableRow();
+				TableCell tdBill = new TableCell();
+				tdBill.Text = HttpUtility.HtmlEncode(Conversions.ToString(dt.Rows[i]["BM_NO"]) + " " + Conversions.ToString(dt.Rows[i]["PTC_NAME"]));
+				trItem.Cells.Add(tdBill);
+				DataRow[] arrTests = dtTests.Select("BMC_SLNO = '" + arrBmcSlno[i].Replace("'", "''") + "'");
+				iTotalCount = Math.Max(iTotalCount, arrTests.Length);
+				for (int j = 1; j <= arrTests.Length; j++)
+				{
+					DataRow dr = arrTests[j - 1];
+					TableCell tdTest = new TableCell();
+					HtmlInputCheckBox chkTests = new HtmlInputCheckBox();
+					chkTests.ID = "chkTest_" + Conversions.ToString(j) + "_" + Conversions.ToString(i);
+					tdTest.Controls.Add(chkTests);
+					string sStatus = (Operators.CompareString(dr["TSC_RESSTAT"].ToString(), "N", false) == 0) ? "No result" : ((Operators.CompareString(dr["TSC_DELIVSTAT"].ToString(), "Y", false) == 0) ? "Delivered" : ((Operators.CompareString(dr["TSC_PRINTSTAT"].ToString(), "Y", false) == 0) ? "Printed" : "Ready"));
+					tdTest.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(dr["PDC_NAME"].ToString()) + " <small>(" + sStatus + ")</small> Interpretation"));
+					HtmlInputCheckBox chkInterpretation = new HtmlInputCheckBox();
+					chkInterpretation.ID = "chkShowInpterpretationInprint_" + Conversions.ToString(j) + "_" + Conversions.ToString(i);
+					chkInterpretation.Checked = true;
+					tdTest.Controls.Add(chkInterpretation);
+					for (int k = 0; k <= arrHidden.GetUpperBound(0); k++)
+					{
+						HtmlInputHidden hidField = new HtmlInputHidden();
+						hidField.ID = arrHidden[k, 0] + Conversions.ToString(j) + "_" + Conversions.ToString(i);
+						hidField.Value = dr[arrHidden[k, 1]].ToString();
+						tdTest.Controls.Add(hidField);
+					}
+					trItem.Cells.Add(tdTest);
+				}
+				tab.Rows.Add(trItem);
+			}
+			plhtests.Controls.Add(tab);
+			base.ViewState["TotalCount"] = iTotalCount;
+		}
+		catch (Exception ex)
+		{
+			ProjectData.SetProjectError(ex);
+			_genFn.AddToLogFile("Method : " + MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
+			_genFn.RunScript(this, "ShowError('Error','Error on loading tests');", true);
+			ProjectData.ClearProjectError();
+		}
+	}
 	protected void btnfilter_ServerClick(object sender, EventArgs e)
 	{
 		_genFn.ConvertToDate(Conversions.ToString(txtFdate.Value), ref FromDate, "dd/MM/yyyy");
@@ -543,6 +714,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 		_genFn.ConvertToDate(Conversions.ToString(txtFdate.Value), ref FromDate, "dd/MM/yyyy");
 		_genFn.ConvertToDate(Conversions.ToString(txtTdate.Value), ref ToDate, "dd/MM/yyyy");
 		LoadData(FromDate, ToDate, Conversions.ToString(hidType.Value), Conversions.ToString(hidPriority.Value), Conversions.ToString(hidPrint.Value), Conversions.ToString(hidverification.Value), Conversions.ToString(hidPattype.Value), Conversions.ToString(hidhospital.Value), Conversions.ToString(hdnNSCode.Value.Trim().TrimEnd(',')), sWhereCrit, "");
+		LoadTest("");
 	}
 	private string GetFilterData()
 	{

@@ -52,10 +52,10 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page
 
             // Only row 0 is read, so every selected result is taken to belong to one patient and
             // one bill.
-            lblPtNo.InnerText = Conversions.ToString(dtHeadData.Rows[0]["PTC_NAME"]);
+            lblPtName.InnerText = Conversions.ToString(dtHeadData.Rows[0]["PTC_NAME"]);
            // A DBNull patient number shows as an empty string rather than throwing in the
            // conversion.
-           lblPtName.InnerText = Conversions.ToString(Interaction.IIf(Information.IsDBNull(dtHeadData.Rows[0]["PT_NO"]), "", dtHeadData.Rows[0]["PT_NO"]));
+           lblPtNo.InnerText = Conversions.ToString(Interaction.IIf(Information.IsDBNull(dtHeadData.Rows[0]["PT_NO"]), "", dtHeadData.Rows[0]["PT_NO"]));
             lblBillNo.InnerText = Conversions.ToString(dtHeadData.Rows[0]["BM_NO"]);
             lblDeliverdBy.InnerText = Conversions.ToString(Session["UserName"]);
 
