@@ -48,7 +48,7 @@ CONF
 nginx -c "$ROOT/run/nginx.conf"
 for URL in http://127.0.0.1:8080/LR/ResultPrintHome.aspx http://127.0.0.1:8081/SendLabResult.ashx; do
     for TRY in $(seq 60); do
-        [ "$(curl -s -o /dev/null -w '%{http_code}' $URL)" != 000 ] && [ "$(curl -s -o /dev/null -w '%{http_code}' $URL)" != 502 ] && break
+        case "$(curl -s -o /dev/null -w '%{http_code}' $URL)" in 000|502) ;; *) break ;; esac
         sleep 2
     done
 done

@@ -37,7 +37,7 @@ namespace Cylaza.Mediware.CAS.Domain
         {
             try
             {
-                string sPath = HttpContext.Current != null ? HttpContext.Current.Server.MapPath(ConfigurationManager.AppSettings["LogFile"]) : ConfigurationManager.AppSettings["LogFile"];
+                string sPath = HttpContext.Current.Server.MapPath(ConfigurationManager.AppSettings["LogFile"]);
                 Directory.CreateDirectory(Path.GetDirectoryName(sPath));
                 File.AppendAllText(sPath, DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " " + sMessage + " " + sUserCode + " " + sFormName + Environment.NewLine + (ex == null ? "" : ex.ToString() + Environment.NewLine));
             }
