@@ -794,6 +794,11 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 			dtPrint.Columns.Add("InterPrint");
 			dtPrint.Columns.Add("SMC_SLNO");
 			DataTable dt = (DataTable)base.ViewState["HeaderTable"];
+			if (Information.IsNothing(RuntimeHelpers.GetObjectValue(dt)))
+			{
+				_genFn.RunScript(this, "ShowError('Warning','No selection found');", false);
+				return;
+			}
 			double dblTotalCount = Conversion.Val(RuntimeHelpers.GetObjectValue(base.ViewState["TotalCount"]));
 			int num = dt.Rows.Count - 1;
 			for (int i = 0; i <= num; i = checked(i + 1))

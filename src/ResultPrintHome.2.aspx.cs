@@ -194,9 +194,9 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page
                                             sNablFlg = "1";
                                         }
                                         string sAuthId = "YOUR_CHATBOT_AUTH_ID";
-                                        url = sSendLabResultURL + "?AuthId=" + sAuthId + "&Mobileno=" + sMobileNo 
-                                            + "&receivername=" + sReceiverName + "&HoCode=" + sHospCode + "&ptno=" + sPatientNo 
-                                            + "&sUrlpath=" + sbaseURL + "&Nabl=" + sNablFlg + "&Pdcode=" + _genFn.GetEncriptData(sPgCode, "A")
+                                        url = sSendLabResultURL + "?AuthId=" + sAuthId + "&Mobileno=" + HttpUtility.UrlEncode(sMobileNo) 
+                                            + "&receivername=" + HttpUtility.UrlEncode(sReceiverName) + "&HoCode=" + HttpUtility.UrlEncode(sHospCode) + "&ptno=" + HttpUtility.UrlEncode(sPatientNo) 
+                                            + "&sUrlpath=" + HttpUtility.UrlEncode(sbaseURL) + "&Nabl=" + sNablFlg + "&Pdcode=" + _genFn.GetEncriptData(sPgCode, "A")
                                             + "&BmcSlno=" + _genFn.GetEncriptData(sSlNo, "A");
 
                                         _genFn.AddToLogFile(url.Replace(sAuthId, "****"), null);
@@ -207,6 +207,10 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page
                                             {
                                                 _genFn.RunScript(this, "ShowError('Info','Message Sent Successfully');", false);
                                             }
+                                        }
+                                        else
+                                        {
+                                            _genFn.RunScript(this, "ShowError('Error','Error on sending result to chatbot');", true);
                                         }
                                     }
                                     else
@@ -237,6 +241,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page
         catch (Exception ex)
         {
             _genFn.AddToLogFile("Method : " + MethodInfo.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex);
+            _genFn.RunScript(this, "ShowError('Error','Error on sending result to chatbot');", true);
         }
     }
 
@@ -395,6 +400,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page
         catch (Exception ex)
         {
             _genFn.AddToLogFile("Method : " + MethodInfo.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex);
+            _genFn.RunScript(this, "ShowError('Error','Error on sending email');", true);
         }
 
 
@@ -402,7 +408,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page
     public bool IsValidEmailFormat(string s)
     {
 
-        bool flag = Regex.IsMatch(s, @"^([0-9a-zA-Z]([-.\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$");
+        bool flag = Regex.IsMatch(s, @"^([0-9a-zA-Z]([-.\w]*[0-9a-zA-Z])?@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$");
         return flag;
     }
 
