@@ -275,7 +275,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 			txtFdate.Value = DateTime.Today.ToString("dd/MM/yyyy");
 			txtTdate.Value = txtFdate.Value;
 		}
-		else if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(base.ViewState["HeaderTable"])))
+		else if (!Information.IsNothing(base.ViewState["HeaderTable"]))
 		{
 			LoadTest("");
 		}
@@ -295,10 +295,8 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 		}
 		catch (Exception ex)
 		{
-			ProjectData.SetProjectError(ex);
 			_genFn.AddToLogFile("Method : " + MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
 			_genFn.RunScript(this, "ShowError('Error','Error on loading results');", true);
-			ProjectData.ClearProjectError();
 		}
 	}
 	private void LoadTest(string sBmcSlno)
@@ -307,7 +305,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 		{
 			plhtests.Controls.Clear();
 			DataTable dt = (DataTable)base.ViewState["HeaderTable"];
-			if (Information.IsNothing(RuntimeHelpers.GetObjectValue(dt)))
+			if (Information.IsNothing(dt))
 			{
 				return;
 			}
@@ -367,10 +365,8 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 		}
 		catch (Exception ex)
 		{
-			ProjectData.SetProjectError(ex);
 			_genFn.AddToLogFile("Method : " + MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
 			_genFn.RunScript(this, "ShowError('Error','Error on loading tests');", true);
-			ProjectData.ClearProjectError();
 		}
 	}
 	protected void btnfilter_ServerClick(object sender, EventArgs e)
@@ -407,12 +403,12 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 			dtPrint.Columns.Add("InterPrint");
 			dtPrint.Columns.Add("SMC_SLNO");
 			DataTable dt = (DataTable)base.ViewState["HeaderTable"];
-			if (Information.IsNothing(RuntimeHelpers.GetObjectValue(dt)))
+			if (Information.IsNothing(dt))
 			{
 				_genFn.RunScript(this, "ShowError('Warning','No selection found');", false);
 				return;
 			}
-			double dblTotalCount = Conversion.Val(RuntimeHelpers.GetObjectValue(base.ViewState["TotalCount"]));
+			double dblTotalCount = Conversion.Val(base.ViewState["TotalCount"]);
 			String str;
 			String str3;
 
@@ -430,7 +426,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 					chkInterpretation = (HtmlInputCheckBox)tab.FindControl("chkShowInpterpretationInprint_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
 					HtmlInputHidden hidresstat = new HtmlInputHidden();
 					hidresstat = (HtmlInputHidden)tab.FindControl("hidresstat_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
-					if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkTests)) & !Information.IsNothing(hidresstat) && chkTests.Checked && Operators.CompareString(hidresstat.Value, "N", false) != 0)
+					if (!Information.IsNothing(chkTests) & !Information.IsNothing(hidresstat) && chkTests.Checked && Operators.CompareString(hidresstat.Value, "N", false) != 0)
 					{
 						dr = dtPrint.NewRow();
 						dr["BmcSlno"] = ((HtmlInputHidden)tab.FindControl("hidbmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
@@ -442,7 +438,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 						dr["PGCODE"] = ((HtmlInputHidden)tab.FindControl("hidpgcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
 						dr["SMC_SLNO"] = ((HtmlInputHidden)tab.FindControl("hidSmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
 						dr["InterPrint"] = "Y";
-						if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkInterpretation)) && !chkInterpretation.Checked)
+						if (!Information.IsNothing(chkInterpretation) && !chkInterpretation.Checked)
 						{
 							dr["InterPrint"] = "N";
 						}
@@ -512,17 +508,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 		}
 		catch (Exception ex)
 		{
-			ProjectData.SetProjectError(ex);
-			_genFn.AddToLogFile(string.Concat(new string[]
-			{
-				"Method : ",
-				MethodBase.GetCurrentMethod().Name,
-				" , Exception: ",
-				ex.Message,
-				" Exception Path : ",
-				HttpContext.Current.Request.RawUrl
-			}), ex, "", "");
-			ProjectData.ClearProjectError();
+			_genFn.AddToLogFile("Method : " + MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
 		}
 	}
 	protected void btnprintIndex_ServerClick(object sender, EventArgs e)
@@ -587,12 +573,12 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 			dtPrint.Columns.Add("InterPrint");
 			dtPrint.Columns.Add("SMC_SLNO");
 			DataTable dt = (DataTable)base.ViewState["HeaderTable"];
-			if (Information.IsNothing(RuntimeHelpers.GetObjectValue(dt)))
+			if (Information.IsNothing(dt))
 			{
 				_genFn.RunScript(this, "ShowError('Warning','No selection found');", false);
 				return;
 			}
-			double dblTotalCount = Conversion.Val(RuntimeHelpers.GetObjectValue(base.ViewState["TotalCount"]));
+			double dblTotalCount = Conversion.Val(base.ViewState["TotalCount"]);
 			int num = dt.Rows.Count - 1;
 			int i = 0;
 			while (i <= num)
@@ -607,7 +593,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 					chkInterpretation = (HtmlInputCheckBox)tab.FindControl("chkShowInpterpretationInprint_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
 					HtmlInputHidden hidresstat = new HtmlInputHidden();
 					hidresstat = (HtmlInputHidden)tab.FindControl("hidresstat_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
-					if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkTests)) & !Information.IsNothing(hidresstat) && chkTests.Checked & !(Operators.CompareString(hidresstat.Value, "N", false) == 0))
+					if (!Information.IsNothing(chkTests) & !Information.IsNothing(hidresstat) && chkTests.Checked & !(Operators.CompareString(hidresstat.Value, "N", false) == 0))
 					{
 						dr = dtPrint.NewRow();
 						dr["BmcSlno"] = ((HtmlInputHidden)tab.FindControl("hidbmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
@@ -619,7 +605,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 						dr["PGCODE"] = ((HtmlInputHidden)tab.FindControl("hidpgcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
 						dr["SMC_SLNO"] = ((HtmlInputHidden)tab.FindControl("hidSmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
 						dr["InterPrint"] = "Y";
-						if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkInterpretation)) && !chkInterpretation.Checked)
+						if (!Information.IsNothing(chkInterpretation) && !chkInterpretation.Checked)
 						{
 							dr["InterPrint"] = "N";
 						}
@@ -675,36 +661,19 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 					"PdCode",
 					"PdSubCode"
 				});
-				object objInsertPrint = RuntimeHelpers.GetObjectValue(new LabResultBLL().UpdatePrintStatus(dtDistinct, "Y"));
+				object objInsertPrint = new LabResultBLL().UpdatePrintStatus(dtDistinct, "Y");
 				bool flag = objInsertPrint is bool && Conversions.ToBoolean(objInsertPrint);
 				if (flag)
 				{
 					_genFn.ConvertToDate(Conversions.ToString(txtFdate.Value), ref FromDate, "dd/MM/yyyy");
 					_genFn.ConvertToDate(Conversions.ToString(txtTdate.Value), ref ToDate, "dd/MM/yyyy");
-					_genFn.RunScript(this, string.Concat(new string[]
-					{
-						"PrintPreview('",
-						strPageName,
-						"','",
-						"Y",
-						"');"
-					}), true);
+					_genFn.RunScript(this, "PrintPreview('" + strPageName + "','Y');", true);
 				}
 			}
 		}
 		catch (Exception ex)
 		{
-			ProjectData.SetProjectError(ex);
-			_genFn.AddToLogFile(string.Concat(new string[]
-			{
-				"Method : ",
-				MethodBase.GetCurrentMethod().Name,
-				" , Exception: ",
-				ex.Message,
-				" Exception Path : ",
-				HttpContext.Current.Request.RawUrl
-			}), ex, "", "");
-			ProjectData.ClearProjectError();
+			_genFn.AddToLogFile("Method : " + MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
 		}
 	}
 	protected void btnAdvearch_ServerClick(object sender, EventArgs e)
@@ -794,12 +763,12 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 			dtPrint.Columns.Add("InterPrint");
 			dtPrint.Columns.Add("SMC_SLNO");
 			DataTable dt = (DataTable)base.ViewState["HeaderTable"];
-			if (Information.IsNothing(RuntimeHelpers.GetObjectValue(dt)))
+			if (Information.IsNothing(dt))
 			{
 				_genFn.RunScript(this, "ShowError('Warning','No selection found');", false);
 				return;
 			}
-			double dblTotalCount = Conversion.Val(RuntimeHelpers.GetObjectValue(base.ViewState["TotalCount"]));
+			double dblTotalCount = Conversion.Val(base.ViewState["TotalCount"]);
 			int num = dt.Rows.Count - 1;
 			for (int i = 0; i <= num; i = checked(i + 1))
 			{
@@ -813,7 +782,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 					chkInterpretation = (HtmlInputCheckBox)tab.FindControl("chkShowInpterpretationInprint_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
 					HtmlInputHidden hidresstat = new HtmlInputHidden();
 					hidresstat = (HtmlInputHidden)tab.FindControl("hidresstat_" + Conversions.ToString(j) + "_" + Conversions.ToString(i));
-					if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkTests)) & !Information.IsNothing(hidresstat) && chkTests.Checked & !(Operators.CompareString(hidresstat.Value, "N", false) == 0))
+					if (!Information.IsNothing(chkTests) & !Information.IsNothing(hidresstat) && chkTests.Checked & !(Operators.CompareString(hidresstat.Value, "N", false) == 0))
 					{
 						dr = dtPrint.NewRow();
 						dr["BmcSlno"] = ((HtmlInputHidden)tab.FindControl("hidbmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
@@ -825,7 +794,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 						dr["PGCODE"] = ((HtmlInputHidden)tab.FindControl("hidpgcode_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
 						dr["SMC_SLNO"] = ((HtmlInputHidden)tab.FindControl("hidSmcslno_" + Conversions.ToString(j) + "_" + Conversions.ToString(i))).Value;
 						dr["InterPrint"] = "Y";
-						if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(chkInterpretation)) && !chkInterpretation.Checked)
+						if (!Information.IsNothing(chkInterpretation) && !chkInterpretation.Checked)
 						{
 							dr["InterPrint"] = "N";
 						}
@@ -877,23 +846,13 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 					"PdCode",
 					"PdSubCode"
 				});
-				object objInsertPrint = RuntimeHelpers.GetObjectValue(new LabResultBLL().InsertDupPrintLog(dtDistinct, "Y"));
+				object objInsertPrint = new LabResultBLL().InsertDupPrintLog(dtDistinct, "Y");
 				_genFn.RunScript(this, "PrintPreview('" + strPageName + "');", true);
 			}
 		}
 		catch (Exception ex)
 		{
-			ProjectData.SetProjectError(ex);
-			_genFn.AddToLogFile(string.Concat(new string[]
-			{
-				"Method : ",
-				MethodBase.GetCurrentMethod().Name,
-				" , Exception: ",
-				ex.Message,
-				" Exception Path : ",
-				HttpContext.Current.Request.RawUrl
-			}), ex, "", "");
-			ProjectData.ClearProjectError();
+			_genFn.AddToLogFile("Method : " + MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
 		}
 	}
 }
