@@ -409,8 +409,6 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 				return;
 			}
 			double dblTotalCount = Conversion.Val(base.ViewState["TotalCount"]);
-			String str;
-			String str3;
 
 			int num = dt.Rows.Count - 1;
 			int i;
@@ -470,36 +468,29 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 			}
 			if (Operators.CompareString(hidPrint.Value, "Printed", false) == 0)
 			{
-				str = strPageName;
-				strPageName = str + "&PrintStat=D&Mode=" + file;
+				strPageName += "&PrintStat=D&Mode=" + file;
 			}
 			else
 			{
-				str = strPageName;
-				strPageName = str + "&PrintStat=N&Mode=" + file;
+				strPageName += "&PrintStat=N&Mode=" + file;
 			}
 			if (chkShowInterpretation.Checked)
 			{
-				str3 = strPageName;
-				strPageName = str3 + "&interprtn=Y";
+				strPageName += "&interprtn=Y";
 			}
 			else
 			{
-				str3 = strPageName;
-				strPageName = str3 + "&interprtn=N";
+				strPageName += "&interprtn=N";
 			}
 			if (chkNABL.Checked)
 			{
-				str3 = strPageName;
-				strPageName = str3 + "&NABL=1";
+				strPageName += "&NABL=1";
 			}
 			else
 			{
-				str3 = strPageName;
-				strPageName = str3 + "&NABL=0";
+				strPageName += "&NABL=0";
 			}
-			str3 = strPageName;
-			strPageName = str3 + "&FromPrint=Y#toolbar=0";
+			strPageName += "&FromPrint=Y#toolbar=0";
 			Session["PrintData"] = dtPrint;
 			if (dtPrint.Rows.Count > 0)
 			{
@@ -541,13 +532,11 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 		strPageName = "ResultPrintPreview.aspx?Page=ResultIndex";
 		if (chkNABL.Checked)
 		{
-			string str = strPageName;
-			strPageName = str + "&NABL=1";
+			strPageName += "&NABL=1";
 		}
 		else
 		{
-			string str = strPageName;
-			strPageName = str + "&NABL=0";
+			strPageName += "&NABL=0";
 		}
 		Session["IndexData"] = dtPrint;
 		if (dtPrint.Rows.Count > 0)
@@ -632,23 +621,19 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 			}
 			if (chkShowInterpretation.Checked)
 			{
-				string str = strPageName;
-				strPageName = str + "&interprtn=Y";
+				strPageName += "&interprtn=Y";
 			}
 			else
 			{
-				string str = strPageName;
-				strPageName = str + "&interprtn=N";
+				strPageName += "&interprtn=N";
 			}
 			if (chkNABL.Checked)
 			{
-				string str = strPageName;
-				strPageName = str + "&NABL=1";
+				strPageName += "&NABL=1";
 			}
 			else
 			{
-				string str = strPageName;
-				strPageName = str + "&NABL=0";
+				strPageName += "&NABL=0";
 			}
 			Session["PrintData"] = dtPrint;
 			if (dtPrint.Rows.Count > 0)
@@ -706,38 +691,31 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 		string strSerNo = Conversions.ToString(txtSeriveNo.Value);
 		if (strPatientNumber.Trim().Length > 0)
 		{
-			string svalue = sWhereCrit;
-			sWhereCrit = svalue + "AND PT_NO = '" + strPatientNumber.ToUpper().Replace("'", "''") + "' ";
+			sWhereCrit += "AND PT_NO = '" + strPatientNumber.ToUpper().Replace("'", "''") + "' ";
 		}
 		if (strPatientName.Trim().Length > 0)
 		{
-			string svalue = sWhereCrit;
-			sWhereCrit = svalue + " AND PTC_NAME LIKE '%" + strPatientName.ToUpper().Replace("'", "''") + "%' ";
+			sWhereCrit += " AND PTC_NAME LIKE '%" + strPatientName.ToUpper().Replace("'", "''") + "%' ";
 		}
 		if (strSampleNumber.Trim().Length > 0)
 		{
-			string svalue = sWhereCrit;
-			sWhereCrit = svalue + " AND SMC_SLNO ='" + strSampleNumber.Replace("'", "''") + "' ";
+			sWhereCrit += " AND SMC_SLNO ='" + strSampleNumber.Replace("'", "''") + "' ";
 		}
 		if (strBillNo.Trim().Length > 0)
 		{
-			string svalue = sWhereCrit;
-			sWhereCrit = svalue + " AND BM_NO = '" + strBillNo.Replace("'", "''") + "' ";
+			sWhereCrit += " AND BM_NO = '" + strBillNo.Replace("'", "''") + "' ";
 		}
 		if (strIpNo.Trim().Length > 0)
 		{
-			string svalue = sWhereCrit;
-			sWhereCrit = svalue + " AND IP_NO = '" + strIpNo.Replace("'", "''") + "' ";
+			sWhereCrit += " AND IP_NO = '" + strIpNo.Replace("'", "''") + "' ";
 		}
 		if (strMobileNo.Trim().Length > 0)
 		{
-			string svalue = sWhereCrit;
-			sWhereCrit = svalue + " AND MOBILE  LIKE '%" + strMobileNo.Trim().Replace("'", "''") + "%' ";
+			sWhereCrit += " AND MOBILE  LIKE '%" + strMobileNo.Trim().Replace("'", "''") + "%' ";
 		}
 		if (strSerNo.Trim().Length > 0)
 		{
-			string svalue = sWhereCrit;
-			sWhereCrit = svalue + " AND PTC_SERVNO  LIKE '%" + strSerNo.Trim().ToUpper().Replace("'", "''") + "%' ";
+			sWhereCrit += " AND PTC_SERVNO  LIKE '%" + strSerNo.Trim().ToUpper().Replace("'", "''") + "%' ";
 		}
 		return sWhereCrit.ToString();
 	}
@@ -817,23 +795,19 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 			}
 			if (chkShowInterpretation.Checked)
 			{
-				string str = strPageName;
-				strPageName = str + "&interprtn=Y";
+				strPageName += "&interprtn=Y";
 			}
 			else
 			{
-				string str = strPageName;
-				strPageName = str + "&interprtn=N";
+				strPageName += "&interprtn=N";
 			}
 			if (chkNABL.Checked)
 			{
-				string str = strPageName;
-				strPageName = str + "&NABL=1";
+				strPageName += "&NABL=1";
 			}
 			else
 			{
-				string str = strPageName;
-				strPageName = str + "&NABL=0";
+				strPageName += "&NABL=0";
 			}
 			Session["PrintData"] = dtPrint;
 			if (dtPrint.Rows.Count > 0)
