@@ -410,13 +410,9 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 			}
 			double dblTotalCount = Conversion.Val(base.ViewState["TotalCount"]);
 
-			int num = dt.Rows.Count - 1;
-			int i;
-			for (i = 0; i <= num; i = checked(i + 1))
+			for (int i = 0; i <= dt.Rows.Count - 1; i++)
 			{
-				int num2 = (int)Math.Round(dblTotalCount);
-				int j = 1;
-				while (j <= num2)
+				for (int j = 1; j <= Math.Round(dblTotalCount); j++)
 				{
 					HtmlInputCheckBox chkTests = new HtmlInputCheckBox();
 					HtmlInputCheckBox chkInterpretation = new HtmlInputCheckBox();
@@ -442,21 +438,17 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 						}
 						dtPrint.Rows.Add(dr);
 					}
-					checked
-					{
-						j++;
-					}
 				}
 			}
 			string strPageName = "";
-			string file = "";
+			string mode = "";
 			if (chkLandscape.Checked)
 			{
-				file = "L";
+				mode = "L";
 			}
 			else
 			{
-				file = "P";
+				mode = "P";
 			}
 			if (_SinglePagePrint == 1)
 			{
@@ -468,11 +460,11 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 			}
 			if (Operators.CompareString(hidPrint.Value, "Printed", false) == 0)
 			{
-				strPageName += "&PrintStat=D&Mode=" + file;
+				strPageName += "&PrintStat=D&Mode=" + mode;
 			}
 			else
 			{
-				strPageName += "&PrintStat=N&Mode=" + file;
+				strPageName += "&PrintStat=N&Mode=" + mode;
 			}
 			if (chkShowInterpretation.Checked)
 			{
@@ -513,8 +505,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 		dtPrint.Columns.Add("Ptno");
 		dtPrint.Columns.Add("Name");
 		String strPageName;
-		int num = checked(RptDetails.Items.Count - 1);
-		for (int i = 0; i <= num; i = checked(i + 1))
+		for (int i = 0; i <= RptDetails.Items.Count - 1; i++)
 		{
 			Repeater repeater = RptDetails;
 			if (((HtmlInputCheckBox)repeater.Items[i].FindControl("chkItems")).Checked)
@@ -568,13 +559,9 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 				return;
 			}
 			double dblTotalCount = Conversion.Val(base.ViewState["TotalCount"]);
-			int num = dt.Rows.Count - 1;
-			int i = 0;
-			while (i <= num)
+			for (int i = 0; i <= dt.Rows.Count - 1; i++)
 			{
-				int num2 = (int)Math.Round(dblTotalCount);
-				int j = 1;
-				while (j <= num2)
+				for (int j = 1; j <= Math.Round(dblTotalCount); j++)
 				{
 					HtmlInputCheckBox chkTests = new HtmlInputCheckBox();
 					HtmlInputCheckBox chkInterpretation = new HtmlInputCheckBox();
@@ -600,14 +587,6 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 						}
 						dtPrint.Rows.Add(dr);
 					}
-					checked
-					{
-						j++;
-					}
-				}
-				checked
-				{
-					i++;
 				}
 			}
 			string strPageName = "";
@@ -647,8 +626,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 					"PdSubCode"
 				});
 				object objInsertPrint = new LabResultBLL().UpdatePrintStatus(dtDistinct, "Y");
-				bool flag = objInsertPrint is bool && Conversions.ToBoolean(objInsertPrint);
-				if (flag)
+				if (objInsertPrint is bool && (bool)objInsertPrint)
 				{
 					_genFn.ConvertToDate(Conversions.ToString(txtFdate.Value), ref FromDate, "dd/MM/yyyy");
 					_genFn.ConvertToDate(Conversions.ToString(txtTdate.Value), ref ToDate, "dd/MM/yyyy");
@@ -747,12 +725,9 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 				return;
 			}
 			double dblTotalCount = Conversion.Val(base.ViewState["TotalCount"]);
-			int num = dt.Rows.Count - 1;
-			for (int i = 0; i <= num; i = checked(i + 1))
+			for (int i = 0; i <= dt.Rows.Count - 1; i++)
 			{
-				int num2 = (int)Math.Round(dblTotalCount);
-				int j = 1;
-				while (j <= num2)
+				for (int j = 1; j <= Math.Round(dblTotalCount); j++)
 				{
 					HtmlInputCheckBox chkTests = new HtmlInputCheckBox();
 					HtmlInputCheckBox chkInterpretation = new HtmlInputCheckBox();
@@ -777,10 +752,6 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 							dr["InterPrint"] = "N";
 						}
 						dtPrint.Rows.Add(dr);
-					}
-					checked
-					{
-						j++;
 					}
 				}
 			}
@@ -820,7 +791,7 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page, IRequiresSessionSt
 					"PdCode",
 					"PdSubCode"
 				});
-				object objInsertPrint = new LabResultBLL().InsertDupPrintLog(dtDistinct, "Y");
+				new LabResultBLL().InsertDupPrintLog(dtDistinct, "Y");
 				_genFn.RunScript(this, "PrintPreview('" + strPageName + "');", true);
 			}
 		}
