@@ -23,9 +23,4 @@ namespace Cylaza.Mediware.CAS.Core
     {
         public List<ResultDelivery> ListItems { get; set; }
     }
-
-    /// <summary>Parameters of a radiology display call; the lab's call-patient passes none.</summary>
-    public class RadiologyParameterDTO
-    {
-    }
 }

@@ -458,7 +458,6 @@ public partial class LR_ResultPrintHome : System.Web.UI.Page
         try
         {
 
-            Cylaza.Mediware.CAS.Core.RadiologyParameterDTO Param = new Cylaza.Mediware.CAS.Core.RadiologyParameterDTO();
             if (Information.IsNothing(HttpContext.Current.Session["UserCode"])) { Status = "E"; return Status; }
             string UserCode = Conversions.ToString(HttpContext.Current.Session["UserCode"]);
             string Hocode = Conversions.ToString(HttpContext.Current.Session["HoCode"]);
